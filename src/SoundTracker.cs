@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class SoundTracker : MonoBehaviour
+{
+    public static SoundTracker Instance { get; private set; }
+
+    [SerializeField] private Transform player;
+    [SerializeField] private StageHintController stageHintController;
+
+    private readonly List<SoundEmitter> emitters = new List<SoundEmitter>();
+
+    private void Awake()
+    {
+        // The Object casts use Unity's equality, so a destroyed instance counts as null.
+        // Destroy(this) removes only this component, not its GameObject.
+        if ((Object)Instance != (Object)null && (Object)Instance != (Object)this)
+        {
+            Destroy(this);
+            return;
+        }
+
+        Instance = this;
+        ResolvePlayer();
+
+        if ((Object)stageHintController == (Object)null)
+        {
+            stageHintController = GetComponent<StageHintController>();
+        }
+    }
+
+    private void OnEnable()
+    {
+        SceneManager.sceneLoaded += HandleSceneLoaded;
+    }
+
+    private void OnDisable()
+    {
+        SceneManager.sceneLoaded -= HandleSceneLoaded;
+    }
+
+    private void Start()
+    {
+        RefreshEmitters();
+    }
+
+    private void OnDestroy()
+    {
+        // Only the live instance clears the static, so a rejected duplicate being destroyed leaves
+        // it intact.
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
+    private void HandleSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        ResolvePlayer();
+        RefreshEmitters();
+    }
+
+    public void Register(SoundEmitter emitter)
+    {
+        // Contains blocks duplicates, since every scene load re-registers all emitters found in
+        // the scene.
+        if (emitter != null && !emitters.Contains(emitter))
+        {
+            emitters.Add(emitter);
+        }
+    }
+
+    public void Unregister(SoundEmitter emitter)
+    {
+        emitters.Remove(emitter);
+    }
+
+    public void ResolvePlayerForScene()
+    {
+        ResolvePlayer();
+        RefreshEmitters();
+    }
+
+    private void Update()
+    {
+        // Player lookup is retried every frame until found; until then no emitter is updated.
+        if ((Object)player == (Object)null)
+        {
+            ResolvePlayer();
+            if ((Object)player == (Object)null)
+            {
+                return;
+            }
+        }
+
+        bool applyHint = (Object)stageHintController != (Object)null && stageHintController.IsAudioHintActive;
+        float hintMultiplier = (Object)stageHintController != (Object)null ? stageHintController.HintMultiplier : 1f;
+
+        // Walk backwards so RemoveAt on a destroyed emitter does not shift the next unvisited
+        // entry into the current index and skip it.
+        for (int i = emitters.Count - 1; i >= 0; i--)
+        {
+            SoundEmitter emitter = emitters[i];
+            if ((Object)emitter == (Object)null)
+            {
+                emitters.RemoveAt(i);
+                continue;
+            }
+
+            UpdateEmitter(emitter, applyHint, hintMultiplier);
+        }
+    }
+
+    private void ResolvePlayer()
+    {
+        GameObject gameObject = GameObject.FindWithTag("Player");
+        if ((Object)gameObject == (Object)null)
+        {
+            gameObject = GameObject.Find("Player");
+        }
+
+        player = (Object)gameObject != (Object)null ? gameObject.transform : null;
+    }
+
+    private void RefreshEmitters()
+    {
+        emitters.RemoveAll(emitter => (Object)emitter == (Object)null);
+
+        SoundEmitter[] sceneEmitters = Object.FindObjectsByType<SoundEmitter>(FindObjectsSortMode.None);
+        foreach (SoundEmitter emitter in sceneEmitters)
+        {
+            Register(emitter);
+        }
+    }
+
+    private void UpdateEmitter(SoundEmitter emitter, bool applyHint, float hintMultiplier)
+    {
+        float distance = Vector3.Distance(player.position, emitter.transform.position);
+        float rawClarity = SoundClarityEvaluator.Evaluate(distance, emitter.MinDistance, emitter.MaxDistance);
+
+        emitter.SetTrackedVolume(SoundClarityEvaluator.EvaluateVolume(
+            rawClarity,
+            applyHint,
+            hintMultiplier,
+            emitter.TrackedVolumeFloor,
+            emitter.TrackedVolumeCeiling));
+
+        // Volume above was computed from the pre-hint clarity, so the hint is applied here only
+        // for occlusion; moving this earlier would feed hinted clarity into EvaluateVolume.
+        if (applyHint)
+        {
+            rawClarity = SoundClarityEvaluator.ApplyHint(rawClarity, hintMultiplier);
+        }
+
+        AudioOcclusionController occlusion = emitter.GetComponent<AudioOcclusionController>();
+        if (occlusion != null)
+        {
+            occlusion.SetClarity(rawClarity);
+        }
+    }
+}
