@@ -59,12 +59,13 @@ public class AudioCueLibrary : MonoBehaviour
             if (entry == null || string.IsNullOrEmpty(entry.id)) continue;
             // If an id appears twice, the later entry wins.
             cuesById[entry.id] = entry;
+            // Loaded from Resources by folder and name; LoadClipBindings then overrides bound cues.
+            clipsById[entry.id] = Resources.Load<AudioClip>(entry.folder + "/" + entry.clip);
         }
     }
 
     private void LoadClipBindings()
     {
-        clipsById.Clear();
         if (clipBindings == null) return;
 
         foreach (CueClipBinding binding in clipBindings)

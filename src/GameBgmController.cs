@@ -40,6 +40,8 @@ public class GameBgmController : MonoBehaviour
     string currentCueId = string.Empty;
     int volumePercent = 100;
 
+    public int VolumePercent => volumePercent;
+
     void Start()
     {
         // The settings file's percent multiplies the level from GameAudioSettings or the cue

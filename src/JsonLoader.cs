@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -20,4 +21,24 @@ public class UiLocalizedEntry
     public string ko;
     public string en;
     public string ja;
+}
+
+public static class JsonLoader
+{
+    /// <summary>
+    /// Reads StreamingAssets/relativePath with JsonUtility; null when the file is missing or
+    /// unreadable, and the caller logs.
+    /// </summary>
+    public static T LoadJson<T>(string relativePath) where T : class
+    {
+        try
+        {
+            string json = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, relativePath));
+            return JsonUtility.FromJson<T>(json);
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
 }

@@ -223,7 +223,7 @@ public class TownStoryBootstrap : MonoBehaviour
 
     private static void WireTownSceneMusic()
     {
-        TownSceneMusicController music = Object.FindFirstObjectByType<TownSceneMusicController>(FindObjectsInactive.Include);
+        GameBgmController music = Object.FindFirstObjectByType<GameBgmController>(FindObjectsInactive.Include);
         if (music == null)
             return;
 

@@ -133,7 +133,7 @@ public class TownUIController : MonoBehaviour
 
     private void SyncOstVolumeFromController()
     {
-        TownSceneMusicController sceneMusic = ResolveTownSceneMusic();
+        GameBgmController sceneMusic = ResolveTownSceneMusic();
         if (sceneMusic != null)
         {
             ostVolumePercent = sceneMusic.VolumePercent;
@@ -523,10 +523,10 @@ public class TownUIController : MonoBehaviour
         dialogueManager.ClearDialogue();
     }
 
-    private TownSceneMusicController ResolveTownSceneMusic()
+    private GameBgmController ResolveTownSceneMusic()
     {
-        if (TownSceneMusicController.Instance != null) return TownSceneMusicController.Instance;
-        return FindFirstObjectByType<TownSceneMusicController>(FindObjectsInactive.Include);
+        if (GameBgmController.Instance != null) return GameBgmController.Instance;
+        return FindFirstObjectByType<GameBgmController>(FindObjectsInactive.Include);
     }
 
     private void ApplyControlLock()
@@ -876,7 +876,7 @@ public class TownUIController : MonoBehaviour
         float newSens = GUI.HorizontalSlider(new Rect(rect.x + 64f, rect.y + 170f, rect.width - 128f, 24f), sens, 0.03f, 0.60f);
         if (playerController != null) playerController.LookSensitivity = newSens;
 
-        TownSceneMusicController sceneMusic = ResolveTownSceneMusic();
+        GameBgmController sceneMusic = ResolveTownSceneMusic();
 
         float newOstPercent = GUI.HorizontalSlider(
             new Rect(rect.x + 64f, rect.y + 250f, rect.width - 128f, 24f),

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Game.UI;
 
 /// <summary>
 /// 오답 구간 진입 시 플레이어를 시작 지점으로 되돌림. Trigger Collider 필요.
@@ -11,6 +12,7 @@ public class WrongPathTrigger : MonoBehaviour
     public Transform resetPoint;
     public ReverseVoicePuzzleController voiceController;
     public float warningDuration = 2f;
+    public FadeOverlay fadeOverlay;
 
     private bool _busy;
 
@@ -18,6 +20,11 @@ public class WrongPathTrigger : MonoBehaviour
     {
         // Null is ignored so a reference set in the Inspector is kept.
         if (point != null) resetPoint = point;
+    }
+
+    public void BindFadeOverlay(FadeOverlay overlay)
+    {
+        if (overlay != null) fadeOverlay = overlay;
     }
 
     public void BindVoiceController(ReverseVoicePuzzleController controller)
@@ -40,11 +47,13 @@ public class WrongPathTrigger : MonoBehaviour
         _busy = true;
         yield return new WaitForSeconds(warningDuration);
 
+        if (fadeOverlay != null) yield return fadeOverlay.FadeOut(0.4f);
         if (resetPoint != null)
             player.position = resetPoint.position;
 
         // The puzzle resets even when no reset point is set.
         voiceController.ResetPuzzle();
+        if (fadeOverlay != null) yield return fadeOverlay.FadeIn(0.4f);
         _busy = false;
     }
 }

@@ -1,0 +1,7 @@
+public static class UiButtonSound
+{
+    public static void Play()
+    {
+        AudioCueLibrary.Instance?.PlayUiOneShot("ui_click");
+    }
+}
