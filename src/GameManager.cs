@@ -79,13 +79,13 @@ public class GameManager : MonoBehaviour
 
         if (scene.name == SceneFlowManager.Town)
         {
-            // The areas may already be hidden (TownStoryBootstrap hides the alley in Awake), so they
-            // are found by walking the hierarchy rather than with GameObject.Find.
-            GameObject gameplay = GameObject.Find("Gameplay");
+            // The areas may already be hidden (TownStoryBootstrap hides the alley in Awake), and
+            // Transform.Find, unlike GameObject.Find, sees inactive children.
+            Transform gameplay = GameObject.Find("Gameplay")?.transform;
             StoryPlayer.BindTownAreas(
-                FindUnder(gameplay, "TelephoneAreaRoot"),
-                FindUnder(gameplay, "ReverseVoiceAreaRoot"),
-                FindUnder(gameplay, "ShrineAreaRoot"));
+                gameplay?.Find("TelephoneAreaRoot")?.gameObject,
+                gameplay?.Find("ReverseVoiceAreaRoot")?.gameObject,
+                gameplay?.Find("ShrineAreaRoot")?.gameObject);
         }
         else if (scene.name == SceneFlowManager.Room)
         {
@@ -94,30 +94,5 @@ public class GameManager : MonoBehaviour
                 null,
                 FindFirstObjectByType<EndingController>(FindObjectsInactive.Include));
         }
-    }
-
-    private static GameObject FindUnder(GameObject root, string objectName)
-    {
-        Transform found = root != null ? FindInChildren(root.transform, objectName) : null;
-        return found != null ? found.gameObject : null;
-    }
-
-    private static Transform FindInChildren(Transform parent, string objectName)
-    {
-        if (parent.name == objectName)
-        {
-            return parent;
-        }
-
-        for (int i = 0; i < parent.childCount; i++)
-        {
-            Transform found = FindInChildren(parent.GetChild(i), objectName);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-
-        return null;
     }
 }

@@ -11,29 +11,12 @@ public static class TownAlleyStartPointLocator
     {
         foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
         {
-            Transform found = FindInChildren(root.transform, "AlleyStartPoint");
-            if (found != null)
+            foreach (Transform candidate in root.GetComponentsInChildren<Transform>(true))
             {
-                return found;
-            }
-        }
-
-        return null;
-    }
-
-    private static Transform FindInChildren(Transform parent, string objectName)
-    {
-        if (parent.name == objectName)
-        {
-            return parent;
-        }
-
-        for (int i = 0; i < parent.childCount; i++)
-        {
-            Transform found = FindInChildren(parent.GetChild(i), objectName);
-            if (found != null)
-            {
-                return found;
+                if (candidate.name == "AlleyStartPoint")
+                {
+                    return candidate;
+                }
             }
         }
 

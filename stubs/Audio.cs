@@ -68,13 +68,6 @@ namespace UnityEngine
             EngineHost.RecordAudio($"clip {clip.name} at {at} vol={Format(volume)}");
         }
 
-        // Called by the engine when the source becomes enabled on an active object (playOnAwake) or stops being so.
-        internal void EngineEnabled(bool enabled)
-        {
-            if (!enabled) playing = false;
-            else if (playOnAwake) Play();
-        }
-
         static string Format(float v) => v.ToString("F2", CultureInfo.InvariantCulture);
     }
 
