@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -47,6 +48,13 @@ public abstract class GameTest : IDisposable
 
     protected static bool Drawn(string entry) => EngineHost.GuiDrawn.Any(d => d.Contains(entry));
 
+    protected static int Count(string audioFragment) => EngineHost.AudioLog.Count(line => line.Contains(audioFragment));
+
+    /// <summary>The interaction prompt the gameplay UI holds (drawn when no dialogue covers it).</summary>
+    protected static string Prompt => EngineHost.GetField<string>(TownUIController.Instance, "interactionPrompt");
+
+    protected static Vector3 PlayerPosition => GameObject.FindWithTag("Player").transform.position;
+
     /// <summary>New game from the main menu's start button, then the town entered from the room door.</summary>
     protected static void EnterTown()
     {
@@ -60,5 +68,31 @@ public abstract class GameTest : IDisposable
             GameManager.Instance.Puzzles.MarkCleared(puzzle);
         Story.JumpToNode(nodeId);
         EngineHost.Run(0.2f);
+    }
+
+    /// <summary>Boots the game again, as a new launch does: the data files are read anew.</summary>
+    protected static void Reboot()
+    {
+        EngineHost.Boot("MainMenu");
+        EngineHost.Run(0.1f);
+    }
+
+    /// <summary>Runs the test with a StreamingAssets data file replaced (null: missing), then restores it.</summary>
+    protected static void WithDataFile(string relativePath, string content, Action test)
+    {
+        string path = Path.Combine(Application.streamingAssetsPath, relativePath);
+        byte[] original = File.ReadAllBytes(path);
+        try
+        {
+            if (content == null)
+                File.Delete(path);
+            else
+                File.WriteAllText(path, content);
+            test();
+        }
+        finally
+        {
+            File.WriteAllBytes(path, original);
+        }
     }
 }
