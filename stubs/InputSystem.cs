@@ -8,7 +8,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : Object
     {
         readonly List<InputActionMap> maps = new List<InputActionMap>();
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
 
         public InputActionMap AddActionMap(string name)
         {

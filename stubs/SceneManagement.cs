@@ -9,18 +9,15 @@ namespace UnityEngine.SceneManagement
     internal sealed class SceneData
     {
         public string name;
-        public bool loaded;
     }
 
     public struct Scene
     {
-        internal static readonly SceneData DontDestroyOnLoadData = new SceneData { name = "DontDestroyOnLoad", loaded = true };
+        internal static readonly SceneData DontDestroyOnLoadData = new SceneData { name = "DontDestroyOnLoad" };
         readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
 
         public string name => data?.name;
-        public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects()
         {
             SceneData d = data;
