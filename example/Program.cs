@@ -3,6 +3,7 @@
 // standard input, one a line, and prints the Debug lines and audio events as they happen.
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using TMPro;
@@ -19,6 +20,8 @@ public static class Program
     {
         Console.OutputEncoding = Encoding.UTF8;
         EngineHost.AudioPlayed += line => Console.WriteLine("[Audio] " + line);
+        // Saved settings live in one per-user file, as the engine keeps them; deleting it resets them.
+        PlayerPrefs.FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Game", "PlayerPrefs.txt");
         Scenes.RegisterAll();
         EngineHost.Boot("MainMenu");
         EngineHost.Run(SettleSeconds);

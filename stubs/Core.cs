@@ -2,7 +2,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 
@@ -44,18 +46,41 @@ namespace UnityEngine
         public static void Quit() => EngineHost.WriteLog("[Log] Application.Quit");
     }
 
+    // In memory; kept in one small file when the host names one (FilePath): Save() writes it, and the
+    // first key asked for after a launch reads it back.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static Dictionary<string, object> values;
 
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static void SetFloat(string key, float value) => values[key] = value;
-        public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) => values.Remove(key);
-        public static void DeleteAll() => values.Clear();
-        public static void Save() { }
+        public static string FilePath { get; set; }
+
+        static Dictionary<string, object> Values => values ??= Read();
+
+        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
+        public static void SetInt(string key, int value) => Values[key] = value;
+        public static void SetFloat(string key, float value) => Values[key] = value;
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) => Values.Remove(key);
+
+        public static void Save()
+        {
+            if (FilePath == null) return;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
+            File.WriteAllLines(FilePath, Values.Select(p => p.Key + "\t" + (p.Value is int ? "int" : "float") + "\t" + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
+        }
+
+        // Forgets what is in memory; the next key asked for reads the file again.
+        internal static void Clear() => values = null;
+
+        static Dictionary<string, object> Read()
+        {
+            var read = new Dictionary<string, object>();
+            if (FilePath == null || !File.Exists(FilePath)) return read;
+            foreach (string[] p in File.ReadAllLines(FilePath).Select(line => line.Split('\t')).Where(p => p.Length == 3))
+                read[p[0]] = p[1] == "int" ? (object)int.Parse(p[2], CultureInfo.InvariantCulture) : float.Parse(p[2], CultureInfo.InvariantCulture);
+            return read;
+        }
     }
 
     public static class JsonUtility
