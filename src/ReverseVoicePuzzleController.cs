@@ -20,7 +20,7 @@ public class ReverseVoicePuzzleController : MonoBehaviour
 
     public string CorrectDirection => data?.correctDirection;
 
-    private bool IsActive => ReverseVoiceGameplayGate.IsReverseVoiceGameplayActive() && !IsCleared;
+    private bool IsActive => data != null && ReverseVoiceGameplayGate.IsReverseVoiceGameplayActive() && !IsCleared;
 
     private void Awake()
     {
@@ -38,7 +38,7 @@ public class ReverseVoicePuzzleController : MonoBehaviour
 
     public ReverseVoiceResult SubmitDirection(string direction)
     {
-        if (!ReverseVoiceGameplayGate.IsReverseVoiceGameplayActive())
+        if (data == null || !ReverseVoiceGameplayGate.IsReverseVoiceGameplayActive())
             return ReverseVoiceResult.Inactive;
         if (IsCleared)
             return ReverseVoiceResult.AlreadyCleared;
@@ -65,7 +65,8 @@ public class ReverseVoicePuzzleController : MonoBehaviour
 
     public void ResetPuzzle()
     {
-        PlayVoice();
+        if (data != null)
+            PlayVoice();
     }
 
     /// <summary>

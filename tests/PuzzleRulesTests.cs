@@ -110,6 +110,18 @@ public class PuzzleRulesTests : GameTest
         Assert.True(Cleared("reverse_voice_01"));
         Assert.Equal(ReverseVoiceResult.AlreadyCleared, voice.SubmitDirection("LEFT"));
         Assert.False(voice.TryTrigger());
+
+        // Without its data the puzzle stays inactive: a wrong path neither throws nor leaves the screen black.
+        WithDataFile("Puzzle/reverse_voice_01.json", null, () =>
+        {
+            LoadTown();
+            JumpTo("reverse_voice_alley", "rhythm_01");
+            Play("goto WrongPathTrigger_07", "wait 3");
+            Assert.Contains("[Error] [ReverseVoicePuzzleController] Failed to load reverse_voice_01.json", EngineHost.Log);
+            Assert.DoesNotContain(EngineHost.Log, line => line.Contains("Exception"));
+            Assert.Equal(0f, EngineHost.GetField<float>(InScene<Game.UI.FadeOverlay>(), "alpha"));
+            Assert.Equal(ReverseVoiceResult.Inactive, InScene<ReverseVoicePuzzleController>().SubmitDirection("LEFT"));
+        });
     }
 
     [Fact]
