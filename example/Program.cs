@@ -157,7 +157,7 @@ public static class Program
         }
     }
 
-    /// <summary>Sets a UI slider, toggle or dropdown; its onValueChanged fires as in the engine.</summary>
+    /// <summary>Sets a UI slider, toggle or dropdown; the settings panel reads it when Apply is clicked.</summary>
     private static void Set(string name, string value)
     {
         GameObject target = GameObject.Find(name);

@@ -17,8 +17,7 @@ namespace UnityEngine.InputSystem
         }
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false) =>
-            maps.FirstOrDefault(m => string.Equals(m.name, nameOrId, StringComparison.OrdinalIgnoreCase))
-            ?? (throwIfNotFound ? throw new ArgumentException("Cannot find action map '" + nameOrId + "'") : null);
+            maps.FirstOrDefault(m => string.Equals(m.name, nameOrId, StringComparison.OrdinalIgnoreCase));
 
         public void Enable() => maps.ForEach(m => m.Enable());
         public void Disable() => maps.ForEach(m => m.Disable());
@@ -31,7 +30,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public bool enabled => list.Any(a => a.enabled);
-        public IReadOnlyList<InputAction> actions => list;
 
         public InputAction AddAction(string name)
         {
@@ -41,8 +39,7 @@ namespace UnityEngine.InputSystem
         }
 
         public InputAction FindAction(string nameOrId, bool throwIfNotFound = false) =>
-            list.FirstOrDefault(a => string.Equals(a.name, nameOrId, StringComparison.OrdinalIgnoreCase))
-            ?? (throwIfNotFound ? throw new ArgumentException("Cannot find action '" + nameOrId + "'") : null);
+            list.FirstOrDefault(a => string.Equals(a.name, nameOrId, StringComparison.OrdinalIgnoreCase));
 
         public void Enable() => list.ForEach(a => a.Enable());
         public void Disable() => list.ForEach(a => a.Disable());
@@ -62,34 +59,24 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public bool enabled { get; private set; }
-        public event Action<CallbackContext> started, performed, canceled;
+        public event Action<CallbackContext> performed;
 
         public void Enable() => enabled = true;
         public void Disable() => enabled = false;
         public bool IsPressed() => enabled && pressed.Contains(name);
 
-        public T ReadValue<T>() where T : struct
-        {
-            if (!enabled) return default;
-            if (typeof(T) == typeof(Vector2)) return (T)(object)(values.TryGetValue(name, out Vector2 v) ? v : Vector2.zero);
-            if (typeof(T) == typeof(float)) return (T)(object)(pressed.Contains(name) ? 1f : 0f);
-            return default;
-        }
+        // Only Vector2 values (Move, Look) are read.
+        public T ReadValue<T>() where T : struct =>
+            enabled ? (T)(object)(values.TryGetValue(name, out Vector2 v) ? v : Vector2.zero) : default;
 
-        // Host: a press fires started then performed once on every enabled action of that name; a release fires canceled.
+        // Host: a press fires performed once on every enabled action of that name.
         internal static void HostPress(string name, bool down)
         {
             if (down) pressed.Add(name);
             else pressed.Remove(name);
+            if (!down) return;
             foreach (InputAction a in all.Where(a => a.enabled && a.name == name).ToArray())
-            {
-                if (down)
-                {
-                    a.started?.Invoke(new CallbackContext(a, InputActionPhase.Started));
-                    a.performed?.Invoke(new CallbackContext(a, InputActionPhase.Performed));
-                }
-                else a.canceled?.Invoke(new CallbackContext(a, InputActionPhase.Canceled));
-            }
+                a.performed?.Invoke(new CallbackContext(true));
         }
 
         // Host reset: nothing pressed, and every action off with no listeners from the old objects.
@@ -100,28 +87,17 @@ namespace UnityEngine.InputSystem
             foreach (InputAction a in all)
             {
                 a.enabled = false;
-                a.started = a.performed = a.canceled = null;
+                a.performed = null;
             }
         }
 
         public struct CallbackContext
         {
-            readonly InputActionPhase phase;
-            internal CallbackContext(InputAction action, InputActionPhase phase)
-            {
-                this.action = action;
-                this.phase = phase;
-            }
+            internal CallbackContext(bool performed) { this.performed = performed; }
 
-            public InputAction action { get; }
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
-            public T ReadValue<T>() where T : struct => action.ReadValue<T>();
+            public bool performed { get; }
         }
     }
-
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     // Enables its asset's maps while enabled.
     public class PlayerInput : MonoBehaviour

@@ -1,15 +1,13 @@
 // Stand-in for the Unity engine (not the engine): UnityEngine.Object, finds, destroy and object enums.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
-    [Flags]
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum FindObjectsSortMode { None }
+    public enum HideFlags { HideAndDontSave }
+    public enum PrimitiveType { Cylinder }
 
     public class Object
     {
@@ -21,7 +19,6 @@ namespace UnityEngine
         public virtual string name { get => objectName; set => objectName = value; }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => id;
-        public override string ToString() => name + " (" + GetType().Name + ")";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b) => IsNull(a) || IsNull(b) ? IsNull(a) && IsNull(b) : ReferenceEquals(a, b);
@@ -44,11 +41,7 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
         public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => Found<T>(inactive).FirstOrDefault();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            T[] found = Found<T>(inactive).ToArray();
-            return sortMode == FindObjectsSortMode.InstanceID ? found.OrderBy(o => o.GetInstanceID()).ToArray() : found;
-        }
+        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => Found<T>(inactive).ToArray();
 
         // Components (and GameObjects) of every loaded object, creation order.
         static IEnumerable<T> Found<T>(FindObjectsInactive inactive) where T : Object

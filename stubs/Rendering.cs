@@ -62,7 +62,7 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) { }
     }
 
-    public enum LightType { Spot, Directional, Point }
+    public enum LightType { Directional, Point }
 
     public class Light : Behaviour
     {
@@ -75,12 +75,12 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static float ambientIntensity { get; set; } = 1f;
-        public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f);
+        public static Color ambientLight { get; set; }
         public static bool fog { get; set; }
         public static Material skybox { get; set; }
     }
 
-    public enum ShadowQuality { Disable, HardOnly, All }
+    public enum ShadowQuality { Disable, All }
 
     public static class QualitySettings
     {
@@ -120,7 +120,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -128,9 +128,9 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; }
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32 }
+    public enum FilterMode { Bilinear }
+    public enum TextureWrapMode { Clamp }
 
     // No pixels are kept: nothing is drawn.
     public class Texture2D : Object
@@ -148,11 +148,6 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        public int value { get; set; }
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
-
         // Only the built-in "Default" layer exists here.
         public static int NameToLayer(string layerName) => layerName == "Default" ? 0 : -1;
     }
@@ -160,5 +155,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }

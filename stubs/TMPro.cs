@@ -1,13 +1,12 @@
 // Stand-in for the Unity engine (not the engine): TextMeshPro text and dropdown state; nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
-    public enum TextOverflowModes { Overflow, Ellipsis, Truncate }
+    public enum TextAlignmentOptions { TopLeft, Center }
+    public enum TextOverflowModes { Overflow }
 
     public abstract class TMP_Text : Graphic
     {
@@ -36,24 +35,15 @@ namespace TMPro
             public OptionData(string text) => this.text = text;
         }
 
-        public class DropdownEvent : UnityEvent<int> { }
-
         int current;
 
         public List<OptionData> options { get; set; } = new List<OptionData>();
-        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
-        // Clamped to the options; a change raises onValueChanged.
+        // Clamped to the options.
         public int value
         {
             get => current;
-            set
-            {
-                int v = Limit(value);
-                if (v == current) return;
-                current = v;
-                onValueChanged.Invoke(v);
-            }
+            set => current = Limit(value);
         }
 
         public void SetValueWithoutNotify(int input) => current = Limit(input);

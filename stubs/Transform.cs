@@ -27,7 +27,6 @@ namespace UnityEngine
         public Vector3 lossyScale => parentTransform is not null ? Vector3.Scale(parentTransform.lossyScale, localScale) : localScale;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
@@ -55,7 +54,6 @@ namespace UnityEngine
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 pos = position, scale = lossyScale;
@@ -88,17 +86,6 @@ namespace UnityEngine
                 if (t == null) return null;
             }
             return t;
-        }
-
-        internal void CopyFrom(Transform other)
-        {
-            localPosition = other.localPosition;
-            localRotation = other.localRotation;
-            localScale = other.localScale;
-            parentTransform = other.parentTransform;
-            if (parentTransform is not null) parentTransform.children[parentTransform.children.IndexOf(other)] = this;
-            children.AddRange(other.children);
-            foreach (Transform c in children) c.parentTransform = this;
         }
     }
 

@@ -13,20 +13,14 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    // Adding a graphic turns the object's Transform into a RectTransform, as in the engine.
-    [RequireComponent(typeof(RectTransform))]
+    // Its object is made with a RectTransform (new GameObject(name, typeof(RectTransform))), as UI objects are.
     public abstract class Graphic : Behaviour
     {
         public Color color { get; set; } = Color.white;
         public RectTransform rectTransform => (RectTransform)transform;
     }
 
-    public class Image : Graphic { }
-
-    public class Selectable : Behaviour
-    {
-        public bool interactable { get; set; } = true;
-    }
+    public class Selectable : Behaviour { }
 
     public class Button : Selectable
     {
@@ -37,49 +31,24 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        public bool isOn { get; set; } = true;
 
-        bool on = true;
-
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        // Setting a new value raises onValueChanged.
-        public bool isOn
-        {
-            get => on;
-            set
-            {
-                if (on == value) return;
-                on = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => on = value;
+        public void SetIsOnWithoutNotify(bool value) => isOn = value;
     }
 
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float> { }
-
         float current;
 
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
         public bool wholeNumbers { get; set; }
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        // Clamped to the range (rounded with wholeNumbers); a change raises onValueChanged.
+        // Clamped to the range (rounded with wholeNumbers).
         public float value
         {
             get => current;
-            set
-            {
-                float v = Limit(value);
-                if (v == current) return;
-                current = v;
-                onValueChanged.Invoke(v);
-            }
+            set => current = Limit(value);
         }
 
         public void SetValueWithoutNotify(float input) => current = Limit(input);
