@@ -65,8 +65,7 @@ public class ReverseVoicePuzzleController : MonoBehaviour
 
     public void ResetPuzzle()
     {
-        if (data != null)
-            PlayVoice();
+        PlayVoice();
     }
 
     /// <summary>

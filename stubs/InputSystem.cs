@@ -72,9 +72,12 @@ namespace UnityEngine.InputSystem
         // Host: a press fires performed once on every enabled action of that name.
         internal static void HostPress(string name, bool down)
         {
-            if (down) pressed.Add(name);
-            else pressed.Remove(name);
-            if (!down) return;
+            if (!down)
+            {
+                pressed.Remove(name);
+                return;
+            }
+            pressed.Add(name);
             foreach (InputAction a in all.Where(a => a.enabled && a.name == name).ToArray())
                 a.performed?.Invoke(new CallbackContext(true));
         }
