@@ -21,7 +21,7 @@ public static class Program
         Console.OutputEncoding = Encoding.UTF8;
         EngineHost.AudioPlayed += line => Console.WriteLine("[Audio] " + line);
         // Saved settings live in one per-user file, as the engine keeps them; deleting it resets them.
-        PlayerPrefs.FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Game", "PlayerPrefs.txt");
+        PlayerPrefs.FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Game", "PlayerPrefs.txt");
         Scenes.RegisterAll();
         EngineHost.Boot("MainMenu");
         EngineHost.Run(SettleSeconds);
