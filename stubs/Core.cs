@@ -64,7 +64,7 @@ namespace UnityEngine
         public static void Save()
         {
             if (FilePath == null) return;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllLines(FilePath, Values.Select(p => p.Key + "\t" + (p.Value is int ? "int" : "float") + "\t" + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
         }
 
