@@ -149,6 +149,12 @@ public class EnvironmentSkyController : MonoBehaviour
             return;
         }
 
+        if (transitionRoutine != null)
+        {
+            StopCoroutine(transitionRoutine);
+            transitionRoutine = null;
+        }
+
         SetRootActive(dawn, target == dawn);
         SetRootActive(night, target == night);
         SetRootActive(sunset, target == sunset);
@@ -226,8 +232,9 @@ public class EnvironmentSkyController : MonoBehaviour
         // later fade into it starts from authored values.
         source.directionalLight.color = sourceStartColor;
         source.directionalLight.intensity = source.authoredLightIntensity;
-        SetRootActive(source, false);
-        SetRootActive(target, true);
+        SetRootActive(dawn, target == dawn);
+        SetRootActive(night, target == night);
+        SetRootActive(sunset, target == sunset);
         RestoreAuthoredLight(target);
         RenderSettings.ambientLight = target.ambientColor;
         RenderSettings.ambientIntensity = target.ambientIntensity;

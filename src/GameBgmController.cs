@@ -35,6 +35,7 @@ public class GameBgmController : MonoBehaviour
     {
         GameAudioSettings.VolumesChanged += HandleVolumesChanged;
         SceneManager.sceneLoaded += HandleSceneLoaded;
+        BindStoryIfReady();
     }
 
     string currentCueId = string.Empty;

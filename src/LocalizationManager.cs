@@ -22,6 +22,8 @@ public sealed class LocalizationManager : MonoBehaviour
     private const string LanguageKey = "settings.language.code";
     private const string UiTextPath = "Localization/ui_texts.json";
     private static LocalizationManager instance;
+    /// <summary>A language shown without being saved; -1 when the stored language applies.</summary>
+    private static int unsavedLanguage = -1;
     private bool dataLoaded;
     /// <summary>
     /// Keyed ordinally, so lookups are case-sensitive; a later JSON entry with the same key
@@ -94,7 +96,7 @@ public sealed class LocalizationManager : MonoBehaviour
     public static int CurrentLanguage
     {
         // Defaults to Korean when nothing is saved; a stored 7 reads back as 2 (Japanese).
-        get { return Mathf.Clamp(PlayerPrefs.GetInt(LanguageKey, KoreanLanguage), EnglishLanguage, JapaneseLanguage); }
+        get { return unsavedLanguage >= 0 ? unsavedLanguage : Mathf.Clamp(PlayerPrefs.GetInt(LanguageKey, KoreanLanguage), EnglishLanguage, JapaneseLanguage); }
     }
 
     /// <summary>
@@ -175,8 +177,9 @@ public sealed class LocalizationManager : MonoBehaviour
     {
         var manager = EnsureInstance();
         int clamped = Mathf.Clamp(language, EnglishLanguage, JapaneseLanguage);
-        // With save false the language still re-applies, but from the stored value, so the passed
-        // language has no effect.
+        // With save false the language shows but is not stored; ApplySavedLanguage returns to the
+        // stored one.
+        unsavedLanguage = save ? -1 : clamped;
         if (save)
         {
             PlayerPrefs.SetInt(LanguageKey, clamped);
@@ -188,6 +191,7 @@ public sealed class LocalizationManager : MonoBehaviour
 
     public static void ApplySavedLanguage()
     {
+        unsavedLanguage = -1;
         EnsureInstance().ApplyCurrentLanguage();
     }
 

@@ -17,6 +17,7 @@ public class RoomDoorController : MonoBehaviour
     [SerializeField, Range(0f, 1f)] private float doorOpenVolume = 1f;
 
     private bool exiting;
+    private bool storyAdvanced;
 
     // 인스펙터/UnityEvent에서 호출 가능
     public void ExitToTown()
@@ -28,8 +29,9 @@ public class RoomDoorController : MonoBehaviour
         // WakeUp Intro 노드일 때만 진행합니다.
         var player = GameManager.Instance?.StoryPlayer;
         // Without a story the gate is skipped and the door always works. With one, the player must
-        // be on the intro node and the advance must be accepted first.
-        if (player?.Story != null)
+        // be on the intro node and the advance must be accepted first; once accepted, a retry after
+        // a refused transition skips the gate.
+        if (player?.Story != null && !storyAdvanced)
         {
             if (player.Story.CurrentNodeId != "wake_up_intro")
                 return;
@@ -37,6 +39,7 @@ public class RoomDoorController : MonoBehaviour
             // StartExploring 허용을 단일 진입점(RequestAdvanceFromInteraction)으로 통일
             if (!player.RequestAdvanceFromInteraction())
                 return;
+            storyAdvanced = true;
         }
 
         AudioClip doorClip = ResolveDoorOpenClip(out float doorVolume);

@@ -38,6 +38,8 @@ public static class SceneFlowManager
 
     public static void LoadRoom()
     {
+        ReturnedToRoomAfterTownClear = false;
+        pendingTownDoorClose = false;
         Load(Room);
     }
 

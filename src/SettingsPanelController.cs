@@ -127,6 +127,7 @@ public class SettingsPanelController : MonoBehaviour
     public void ApplyAndClose()
     {
         ApplySettings();
+        panelNavigator?.ShowBasePanels();
     }
 
     public void CloseSettings()

@@ -48,10 +48,10 @@ public class StoryManager
 
     public bool TryAdvance()
     {
-        // Returns false when there is no node, no next, or an uncleared required puzzle; a null
-        // PuzzleManager counts as uncleared.
+        // Returns false when there is no node, no next, an unknown next, or an uncleared required
+        // puzzle; a null PuzzleManager counts as uncleared.
         if (currentNode == null) return false;
-        if (string.IsNullOrEmpty(currentNode.next)) return false;
+        if (string.IsNullOrEmpty(currentNode.next) || !nodesById.ContainsKey(currentNode.next)) return false;
 
         if (!string.IsNullOrEmpty(currentNode.requirePuzzle))
         {

@@ -833,7 +833,6 @@ public class TownUIController : MonoBehaviour
 
         if (GUI.Button(new Rect(buttonX, y, buttonWidth, 42f), "계속하기", buttonStyle))
         {
-            PlayUiClick();
             ResumeGame();
         }
 

@@ -56,6 +56,11 @@ public class MenuTests : GameTest
         Assert.Equal(2, PlayerPrefs.GetInt("settings.quality.level"));
         Assert.True(Shows("Start"));
         Assert.False(Shows("Resolution"));
+
+        Play("click BTN_Settings");
+        Object.FindFirstObjectByType<SettingsPanelController>().ApplyAndClose();
+        Assert.True(Shows("Start"));
+        Assert.False(Shows("Resolution"));
     }
 
     [Fact]
@@ -76,5 +81,13 @@ public class MenuTests : GameTest
         EngineHost.Run(0.1f);
         Assert.True(Shows("Follow the ringing phone."));
         Assert.True(Shows("Esc Close"));
+
+        LocalizationManager.SetLanguage(LocalizationManager.JapaneseLanguage, false);
+        EngineHost.Run(0.1f);
+        Assert.True(Shows("電話のベルを追う。"));
+        Assert.Equal(LocalizationManager.EnglishLanguage, PlayerPrefs.GetInt("settings.language.code"));
+        LocalizationManager.ApplySavedLanguage();
+        EngineHost.Run(0.1f);
+        Assert.True(Shows("Follow the ringing phone."));
     }
 }

@@ -39,6 +39,11 @@ public class RoomTests : GameTest
         Play("goto retro_radio", "press Interact", "goto Door_Room");
         Assert.Equal("[E] 밖으로 나간다", Prompt);
         GameManager.Instance.Puzzles.MarkCleared("rhythm_01");
+        SceneTransitionController transition = SceneTransitionController.GetOrCreate();
+        EngineHost.SetField(transition, "transitioning", true);
+        Play("press Interact");
+        Assert.False(Heard("door_open"));
+        EngineHost.SetField(transition, "transitioning", false);
         Play("press Interact", "wait 0.3");
         Assert.Equal("follow_sound_intro", Node);
         Assert.True(Heard("oneshot door_open"));

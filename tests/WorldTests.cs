@@ -95,6 +95,14 @@ public class WorldTests : GameTest
         Assert.Equal("Skybox_Dawn", RenderSettings.skybox.name);
         Assert.NotNull(GameObject.Find("Sky_Dawn"));
         Assert.Null(GameObject.Find("Sky_Sunset"));
+
+        EnvironmentSkyController.TransitionToNight();
+        EngineHost.Run(1f);
+        EnvironmentSkyController.TransitionToSunset();
+        EngineHost.Run(3f);
+        Assert.Equal("Skybox_Sunset", RenderSettings.skybox.name);
+        Assert.Null(GameObject.Find("Sky_Dawn"));
+        Assert.Null(GameObject.Find("Sky_Night"));
     }
 
     [Fact]
