@@ -27,12 +27,14 @@ public class EnvironmentSkyController : MonoBehaviour
         [Range(0f, 2f)] public float ambientIntensity = 1f;
         public Material skybox;
         [HideInInspector] public float authoredLightIntensity = 1f;
+        [HideInInspector] public Color authoredLightColor = Color.white;
 
         public void CaptureAuthoredValues()
         {
             if (directionalLight != null)
             {
                 authoredLightIntensity = directionalLight.intensity;
+                authoredLightColor = directionalLight.color;
             }
         }
     }
@@ -230,7 +232,7 @@ public class EnvironmentSkyController : MonoBehaviour
 
         // The source light is reset to its authored colour and intensity before it is hidden, so a
         // later fade into it starts from authored values.
-        source.directionalLight.color = sourceStartColor;
+        source.directionalLight.color = source.authoredLightColor;
         source.directionalLight.intensity = source.authoredLightIntensity;
         SetRootActive(dawn, target == dawn);
         SetRootActive(night, target == night);
@@ -263,5 +265,6 @@ public class EnvironmentSkyController : MonoBehaviour
         }
 
         profile.directionalLight.intensity = profile.authoredLightIntensity;
+        profile.directionalLight.color = profile.authoredLightColor;
     }
 }

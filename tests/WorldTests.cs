@@ -103,6 +103,16 @@ public class WorldTests : GameTest
         Assert.Equal("Skybox_Sunset", RenderSettings.skybox.name);
         Assert.Null(GameObject.Find("Sky_Dawn"));
         Assert.Null(GameObject.Find("Sky_Night"));
+
+        EnvironmentSkyController sky = EnvironmentSkyController.Instance;
+        EngineHost.GetField<EnvironmentSkyController.EnvironmentProfile>(sky, "night").directionalLight.color = new Color(0f, 0f, 1f);
+        EnvironmentSkyController.ResetToDawn();
+        EnvironmentSkyController.TransitionToNight();
+        EngineHost.Run(1f);
+        EnvironmentSkyController.ResetToDawn();
+        EngineHost.Run(3f);
+        Assert.Equal("Skybox_Dawn", RenderSettings.skybox.name);
+        Assert.Equal(Color.white, EngineHost.GetField<EnvironmentSkyController.EnvironmentProfile>(sky, "dawn").directionalLight.color);
     }
 
     [Fact]
