@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Has no members; the code shown here does its audio work in the other components.
+/// Has no members; the audio work is done in the other components.
 /// </summary>
 public class AudioManager : MonoBehaviour
 {}

@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Serializable shapes for sound to-do data; nothing in the shown code reads them.
+/// Serializable shapes for sound to-do data; nothing reads them yet.
 /// </summary>
 [Serializable]
 public class SoundTodoItem

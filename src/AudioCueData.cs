@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// One cue as deserialized from the cue data; the shown code reads only its loop flag, the rest is
-/// consumed by the cue library.
+/// One cue of Audio/audio_cues.json; the cue library reads all of it, other components only its loop
+/// flag.
 /// </summary>
 [Serializable]
 public class AudioCueEntry
