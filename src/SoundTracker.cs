@@ -13,9 +13,9 @@ public class SoundTracker : MonoBehaviour
 
     private void Awake()
     {
-        // The Object casts use Unity's equality, so a destroyed instance counts as null.
+        // Unity's equality counts a destroyed instance as null.
         // Destroy(this) removes only this component, not its GameObject.
-        if ((Object)Instance != (Object)null && (Object)Instance != (Object)this)
+        if (Instance != null && Instance != this)
         {
             Destroy(this);
             return;
@@ -24,7 +24,7 @@ public class SoundTracker : MonoBehaviour
         Instance = this;
         ResolvePlayer();
 
-        if ((Object)stageHintController == (Object)null)
+        if (stageHintController == null)
         {
             stageHintController = GetComponent<StageHintController>();
         }
@@ -85,24 +85,24 @@ public class SoundTracker : MonoBehaviour
     private void Update()
     {
         // Player lookup is retried every frame until found; until then no emitter is updated.
-        if ((Object)player == (Object)null)
+        if (player == null)
         {
             ResolvePlayer();
-            if ((Object)player == (Object)null)
+            if (player == null)
             {
                 return;
             }
         }
 
-        bool applyHint = (Object)stageHintController != (Object)null && stageHintController.IsAudioHintActive;
-        float hintMultiplier = (Object)stageHintController != (Object)null ? stageHintController.HintMultiplier : 1f;
+        bool applyHint = stageHintController != null && stageHintController.IsAudioHintActive;
+        float hintMultiplier = stageHintController != null ? stageHintController.HintMultiplier : 1f;
 
         // Walk backwards so RemoveAt on a destroyed emitter does not shift the next unvisited
         // entry into the current index and skip it.
         for (int i = emitters.Count - 1; i >= 0; i--)
         {
             SoundEmitter emitter = emitters[i];
-            if ((Object)emitter == (Object)null)
+            if (emitter == null)
             {
                 emitters.RemoveAt(i);
                 continue;
@@ -114,18 +114,18 @@ public class SoundTracker : MonoBehaviour
 
     private void ResolvePlayer()
     {
-        GameObject gameObject = GameObject.FindWithTag("Player");
-        if ((Object)gameObject == (Object)null)
+        GameObject playerObject = GameObject.FindWithTag("Player");
+        if (playerObject == null)
         {
-            gameObject = GameObject.Find("Player");
+            playerObject = GameObject.Find("Player");
         }
 
-        player = (Object)gameObject != (Object)null ? gameObject.transform : null;
+        player = playerObject != null ? playerObject.transform : null;
     }
 
     private void RefreshEmitters()
     {
-        emitters.RemoveAll(emitter => (Object)emitter == (Object)null);
+        emitters.RemoveAll(emitter => emitter == null);
 
         SoundEmitter[] sceneEmitters = Object.FindObjectsByType<SoundEmitter>(FindObjectsSortMode.None);
         foreach (SoundEmitter emitter in sceneEmitters)
