@@ -742,7 +742,7 @@ public sealed class StoryCanvasController : MonoBehaviour
 
     private void ApplyJapaneseMemoLanguageLayout()
     {
-        bool japanese = useJapaneseMemoTextAdjustment && LocalizationManager.CurrentLanguage == 2;
+        bool japanese = useJapaneseMemoTextAdjustment && LocalizationManager.CurrentLanguage == LocalizationManager.JapaneseLanguage;
         for (int index = 1; index <= 4; index++)
         {
             ApplyJapaneseMemoTextAdjustment(GetRegularMemoText(index), japanese);
@@ -833,7 +833,7 @@ public sealed class StoryCanvasController : MonoBehaviour
 
     private void ApplyEndingMemoLanguageLayout()
     {
-        bool compactEnglish = useCompactEnglishEndingMemoLayout && LocalizationManager.CurrentLanguage == 0;
+        bool compactEnglish = useCompactEnglishEndingMemoLayout && LocalizationManager.CurrentLanguage == LocalizationManager.EnglishLanguage;
 
         for (int index = 1; index <= 4; index++)
         {
@@ -853,7 +853,7 @@ public sealed class StoryCanvasController : MonoBehaviour
                 // refreshes from shrinking the text or moving it further.
                 RestoreEndingMemoLayout(index, text);
                 ApplyLocalizedEndingMemoFontSize(text);
-                if (index == 4 && useJapaneseEndingMemo04PositionAdjustment && LocalizationManager.CurrentLanguage == 2)
+                if (index == 4 && useJapaneseEndingMemo04PositionAdjustment && LocalizationManager.CurrentLanguage == LocalizationManager.JapaneseLanguage)
                 {
                     text.rectTransform.anchoredPosition += new Vector2(0f, japaneseEndingMemo04VerticalOffset);
                     text.ForceMeshUpdate();
@@ -910,8 +910,8 @@ public sealed class StoryCanvasController : MonoBehaviour
 
         float reduction = LocalizationManager.CurrentLanguage switch
         {
-            1 => koreanEndingMemoFontSizeReduction,
-            2 => japaneseEndingMemoFontSizeReduction,
+            LocalizationManager.KoreanLanguage => koreanEndingMemoFontSizeReduction,
+            LocalizationManager.JapaneseLanguage => japaneseEndingMemoFontSizeReduction,
             _ => 0f
         };
         if (reduction <= 0f)
@@ -1242,10 +1242,10 @@ public sealed class StoryCanvasController : MonoBehaviour
     private GameObject FindNamedChild(string objectName)
     {
         Transform[] transforms = GetComponentsInChildren<Transform>(true);
-        foreach (Transform transform in transforms)
+        foreach (Transform child in transforms)
         {
-            if (transform != null && transform.name == objectName)
-                return transform.gameObject;
+            if (child != null && child.name == objectName)
+                return child.gameObject;
         }
 
         return null;
