@@ -220,7 +220,7 @@ public class BellCollectible : MonoBehaviour, IInteractable
     private static void PlayInteractionFail(InteractionController interactor)
     {
         // Without an interactor the fail cue plays at the world origin.
-        Vector3 fallbackPos = interactor != null ? interactor.transform.position : Vector3.zero;
-        AudioCueLibrary.Instance?.PlayOneShot("interaction_fail", fallbackPos);
+        Vector3 cuePosition = interactor != null ? interactor.transform.position : Vector3.zero;
+        AudioCueLibrary.Instance?.PlayOneShot("interaction_fail", cuePosition);
     }
 }

@@ -117,9 +117,8 @@ public class BellPuzzleController : MonoBehaviour
         if (GameManager.Instance != null && puzzle != null)
             GameManager.Instance.Puzzles.MarkCleared(puzzle.PuzzleId);
         StoryCanvasController.MarkMemoCompleted(4);
-
-            AudioCueLibrary.Instance?.PlayOneShot("puzzle_success", transform.position);
-OnCleared?.Invoke();
+        AudioCueLibrary.Instance?.PlayOneShot("puzzle_success", transform.position);
+        OnCleared?.Invoke();
         Debug.Log("[BellPuzzle] Success — bells_01 cleared");
     }
 

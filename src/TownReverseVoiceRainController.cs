@@ -94,9 +94,8 @@ public class TownReverseVoiceRainController : MonoBehaviour
 
     private void RefreshState()
     {
-        var gm = GameManager.Instance;
         // A missing story falls back to an empty id, so the rain stays off.
-        string current = gm?.Story?.CurrentNodeId ?? string.Empty;
+        string current = GameManager.Instance?.Story?.CurrentNodeId ?? string.Empty;
         SetRainActive(StoryNodePhase.IsPhase(current, "reverse_voice_alley"));
     }
 

@@ -725,14 +725,13 @@ public class TownUIController : MonoBehaviour
         const int size = 32;
         // Static and HideAndDontSave, so one texture is shared by all instances and survives scene
         // loads instead of being rebuilt.
-        Texture2D texture = new Texture2D(size, size, TextureFormat.RGBA32, false)
+        crosshairDotTexture = new Texture2D(size, size, TextureFormat.RGBA32, false)
         {
             name = "__TownUiCrosshairDot",
             hideFlags = HideFlags.HideAndDontSave,
             filterMode = FilterMode.Bilinear,
             wrapMode = TextureWrapMode.Clamp
         };
-        crosshairDotTexture = texture;
 
         // The centre is 15.5 on a 32 pixel texture. Alpha is (13.7 - distance) / 1.2, clamped, so
         // a disc of radius 12.5 is fully opaque and fades to clear by 13.7. The 1.2 pixel fade
